@@ -1,0 +1,38 @@
+using System.Drawing;
+
+namespace capit
+{
+    /// <summary>
+    /// Rubber-band rectangle for choosing an area, as used by Crop.
+    /// </summary>
+    public class GraphOpSelection : GraphOp
+    {
+        public GraphOpSelection()
+        {
+            this.Op = eGraphOp.selection;
+        }
+
+        public static Brush BrushSel = new System.Drawing.SolidBrush(
+            System.Drawing.Color.FromArgb(160, System.Drawing.Color.LightGray));
+
+        public override void Draw(Graphics gr, DrawingPanel panel)
+        {
+            // Width and height are negative when dragging up or left.
+            Rectangle rect = new Rectangle(
+                    StartPoint.X,
+                    StartPoint.Y,
+                    EndPoint.X - StartPoint.X,
+                    EndPoint.Y - StartPoint.Y);
+            gr.FillRectangle(BrushSel, rect);
+            gr.DrawRectangle(Pen.PenSel, rect);
+        }
+
+        /// <summary>
+        /// Starting a new selection first clears the old one and every shape's mark.
+        /// </summary>
+        public override void InitDrawing(DrawingPanel panel)
+        {
+            panel.RemoveSelection();
+        }
+    }
+}
