@@ -147,15 +147,16 @@ namespace capit
 		}
 
 		/// <summary>
-		/// Only the listed members are copied; background, border and shade colours and
-		/// backgroundStyle come from the constructor defaults. Font goes through its setter, so the
-		/// clone shares the same Font instance.
+		/// Only the listed members are copied; border and shade colours and backgroundStyle come
+		/// from the constructor defaults. Font goes through its setter, so the clone shares the same
+		/// Font instance.
 		/// </summary>
 		public DrawPen Clone()
 		{
 			return new DrawPen() {  width = width, 
 									style = style, 
 									color = color,
+									backgroundColor = backgroundColor,
 									aplha = aplha,
 									arrows = arrows,
 									shadow = shadow,

@@ -344,7 +344,7 @@ namespace capit
             // Every subclass that may be in the list must be named here; the same set must be used
             // in LoadSerialized or reading fails.
             XmlSerializer xs = new XmlSerializer(operatorList.GetType(),
-                new Type[] { typeof(GraphOpLine), typeof(GraphOp), typeof(GraphOpText), typeof(GraphOpEffect), typeof(GraphOpRectangle), typeof(DrawPen),typeof(GraphOpLine.DrawPenLine) });
+                new Type[] { typeof(GraphOpLine), typeof(GraphOp), typeof(GraphOpText), typeof(GraphOpEffect), typeof(GraphOpRectangle), typeof(GraphOpEllipse), typeof(DrawPen),typeof(GraphOpLine.DrawPenLine) });
             StreamWriter wr = File.CreateText(dataPath);
             xs.Serialize(wr, operatorList);
             wr.Flush();
@@ -395,7 +395,7 @@ namespace capit
             ExtractZipTo(filePath, sTempPath);
 
             XmlSerializer xs = new XmlSerializer(operatorList.GetType(),
-                new Type[] { typeof(GraphOpLine), typeof(GraphOp), typeof(GraphOpText), typeof(GraphOpEffect), typeof(GraphOpRectangle), typeof(DrawPen), typeof(GraphOpLine.DrawPenLine) });
+                new Type[] { typeof(GraphOpLine), typeof(GraphOp), typeof(GraphOpText), typeof(GraphOpEffect), typeof(GraphOpRectangle), typeof(GraphOpEllipse), typeof(DrawPen), typeof(GraphOpLine.DrawPenLine) });
             StreamReader wr = File.OpenText(dataPath);
             XmlTextReader xmlr = new XmlTextReader(wr);
             // No resolver, so external entities and DTD references in the XML are not fetched.
@@ -508,11 +508,7 @@ namespace capit
 
         public void InvalidateCurrentOp()
         {
-            Rectangle rect1 = cE.Rectangle(CurrentOp.StartPoint, CurrentOp.EndPoint);
-            Rectangle rect2 = cE.Rectangle(CurrentSelection.StartPoint, CurrentSelection.EndPoint);
-            Invalidate(rect1);
-            if (rect1.Equals(rect2))
-                Invalidate(rect2);
+            Invalidate();
         }
 
         private void InitializeComponent()
@@ -649,16 +645,18 @@ namespace capit
                 if (CurrentOp.Op == eGraphOp.move)
                 {
                     CurrentMovePos = From;
-                    if (CurrentSelection == null || !CurrentSelection.Drawable)
+                    if (CurrentSelection == null || !CurrentSelection.Drawable || CurrentSelection.Hit(From) == HitType.none)
                     {
+                        // DetectHit looks under the selection's start point, here the press.
+                        CurrentSelection = CurrentOp;
                         this.DetectHit();
-                        if (CurrentSelection != null && CurrentSelection.Drawable)
-                        {
-                            // The positions at the press are kept, so each move offsets from them
-                            // rather than adding up small steps.
-                            CurrentSelection.StartPointSave = CurrentSelection.StartPoint;
-                            CurrentSelection.EndPointSave = CurrentSelection.EndPoint;
-                        }
+                    }
+                    if (CurrentSelection != null && CurrentSelection.Drawable)
+                    {
+                        // The positions at the press are kept, so each move offsets from them
+                        // rather than adding up small steps.
+                        CurrentSelection.StartPointSave = CurrentSelection.StartPoint;
+                        CurrentSelection.EndPointSave = CurrentSelection.EndPoint;
                     }
                 }
                 else

@@ -36,7 +36,7 @@ namespace capit
 				int y = Math.Min(StartPoint.Y, EndPoint.Y);
 				int xe = Math.Max(StartPoint.X, EndPoint.X);
 				int ye = Math.Max(StartPoint.Y, EndPoint.Y);
-				Rectangle rect = Utilities.Drawing.CommonMe.Normalize(x, y, xe - x, ye - y);
+				Rectangle rect = cE.Normalize(x, y, xe - x, ye - y);
 				if (Filled)
 					gr.FillRectangle(Pen.GetBackroundBrush(), rect);
 				if (Border)
@@ -57,9 +57,9 @@ namespace capit
 			bool hit = false;
 			// Point checks come before the area check so grabbing a handle takes priority over the
 			// body.
-			if (Utilities.Drawing.CommonMe.IsNear(StartPoint, p, 3, 3))
+			if (cE.IsNear(StartPoint, p, 3, 3))
 				return HitType.ObjectStart;
-			if (Utilities.Drawing.CommonMe.IsNear(EndPoint, p, 3, 3))
+			if (cE.IsNear(EndPoint, p, 3, 3))
 				return HitType.ObjectEnd;
 
 			hit = currentRect.Contains(p);

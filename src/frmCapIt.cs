@@ -471,6 +471,7 @@ namespace capit {
 			this.mnuWidthCust.Size = new System.Drawing.Size(100, 23);
 			this.mnuWidthCust.Text = "Custom width...";
 			this.mnuWidthCust.Click += new System.EventHandler(this.mnuWidthCust_Click);
+			this.mnuWidthCust.KeyDown += new System.Windows.Forms.KeyEventHandler(this.mnuWidthCust_KeyDown);
 			// 
 			// mnuArrows
 			// 
@@ -584,7 +585,7 @@ namespace capit {
 			this.mnuCopyToClip.ImageTransparentColor = System.Drawing.Color.Magenta;
 			this.mnuCopyToClip.Name = "mnuCopyToClip";
 			this.mnuCopyToClip.Size = new System.Drawing.Size(23, 22);
-			this.mnuCopyToClip.Tag = "#Comman_CopyToClip";
+			this.mnuCopyToClip.Tag = "#Command_CopyToClip";
 			this.mnuCopyToClip.Text = "Copy to clipboard";
 			// 
 			// mnuCapture
@@ -1186,11 +1187,11 @@ namespace capit {
 
 		public void Command_ColorBack() {
 			if (frmColorDialog.ShowDialog() == DialogResult.OK) {
-				ctlPanelDraw.CurrentBgPen.color = frmColorDialog.Color;
+				ctlPanelDraw.CurrentPen.backgroundColor = frmColorDialog.Color;
 				ctlPanelDraw.CurrentPen.aplha = frmColorDialog.Color.A;
 				GraphOp currSel = ctlPanelDraw.Hitted();
 				if (currSel != null) {
-					currSel.Pen.color = frmColorDialog.Color;
+					currSel.Pen.backgroundColor = frmColorDialog.Color;
 					ctlPanelDraw.Invalidate();
 				}
 			}
@@ -1489,6 +1490,18 @@ namespace capit {
 		}
 
 		private void mnuWidthCust_Click(object sender, EventArgs e) {
+			float width;
+			if (ctlPanelDraw.CurrentOp == null || !float.TryParse(mnuWidthCust.Text, out width)) {
+				return;
+			}
+			ctlPanelDraw.SetCurrentsProperty("width", width);
+			ctlPanelDraw.InvalidateCurrentOp();
+		}
+
+		private void mnuWidthCust_KeyDown(object sender, KeyEventArgs e) {
+			if (e.KeyCode == Keys.Enter) {
+				mnuWidthCust_Click(sender, e);
+			}
 		}
 
 		private void mnuArrowStart_Click(object sender, EventArgs e) {
