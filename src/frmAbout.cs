@@ -17,7 +17,7 @@ namespace capit {
 
 		public frmAbout() {
 			InitializeComponent();
-			lblName.Text = Application.ProductName + " " + Application.ProductVersion;
+			lblName.Text = typeof(frmAbout).Assembly.GetName().Name;
 		}
 
 		private void InitializeComponent() {
