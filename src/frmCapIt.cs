@@ -960,6 +960,7 @@ namespace capit {
 				WindowState = FormWindowState.Minimized;
 			} else {
 				gkh.unhook();
+				ctlNotify.Visible = false;
 				base.OnClosing(e);
 			}
 		}
