@@ -125,6 +125,18 @@ namespace capit.Tests {
 		}
 
 		[Fact]
+		public void CropWithoutAnAreaKeepsTheImage() {
+			var f = Ui.Open();
+			Image before = Ui.Panel(f).BackgroundImage;
+			Ui.Key(f, Keys.C);
+			Ui.Key(f, Keys.S);
+			Ui.Drag(f, 50, 40, 50, 120);
+			Ui.Key(f, Keys.C);
+			Assert.Same(before, Ui.Panel(f).BackgroundImage);
+			Ui.Close(f);
+		}
+
+		[Fact]
 		public void PointerSelectsCyclesStackedShapesAndResizesByAHandle() {
 			var f = Ui.Open();
 			Ui.Key(f, Keys.R);

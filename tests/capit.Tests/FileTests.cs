@@ -112,6 +112,25 @@ namespace capit.Tests {
 		}
 
 		[Fact]
+		public void ACapWhoseEntriesClimbOutOfTheFolderWritesNothingOutsideIt() {
+			string cap = temp("climb.cap");
+			string outside = Path.Combine(Path.GetTempPath(), "climb.xml");
+			File.Delete(outside);
+			using (var zip = new ZipOutputStream(File.Create(cap))) {
+				zip.PutNextEntry(new ZipEntry("../climb.xml"));
+				zip.Write(new byte[] { 60, 97, 47, 62 }, 0, 4);
+				zip.CloseEntry();
+			}
+			var f = Ui.Open();
+			var done = Ui.PostTool(f, "mnuLoad");
+			fileDialog("Open", cap, "Open");
+			Ui.Press(Ui.WaitForm(x => x.Text == "Error"), "OK");
+			Ui.Wait(done);
+			Assert.False(File.Exists(outside));
+			Ui.Close(f);
+		}
+
+		[Fact]
 		public void NewAsksToSaveUnsavedWorkThenGivesAWhiteCanvasOfTheEnteredSize() {
 			var f = Ui.Open();
 			Ui.Key(f, Keys.L);
