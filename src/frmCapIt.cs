@@ -918,8 +918,7 @@ namespace capit {
 
 		private void restoreWindow() {
 			Command_Zoom(1f);
-			Show();
-			this.WindowState = FormWindowState.Maximized;
+			showWindow(FormWindowState.Maximized);
 			this.Invalidate();
 			BringToFront();
 		}
@@ -947,6 +946,18 @@ namespace capit {
 
 		private void ctlPanel_SizeChanged(object sender, EventArgs e) {
 			adjustPanelDrawLocation();
+		}
+
+		/// <summary>
+		/// The first show, from Application.Run, only creates the window, which goes to the tray.
+		/// Under Mono, mapping it there leaves an empty frame of it on the screen.
+		/// </summary>
+		protected override void SetVisibleCore(bool value) {
+			if (!IsHandleCreated) {
+				CreateHandle();
+				value = false;
+			}
+			base.SetVisibleCore(value);
 		}
 
 		/// <summary>
@@ -1025,9 +1036,8 @@ namespace capit {
 			this.ctlPanelDraw.Size = s;
 			ctlPanelDraw.RemoveAllOps();
 
-			Show();
 			// A minimised window comes back maximised. A normal or maximised one keeps its state.
-			this.WindowState = (currState == FormWindowState.Minimized) ? FormWindowState.Maximized : currState;
+			showWindow((currState == FormWindowState.Minimized) ? FormWindowState.Maximized : currState);
 			this.Invalidate();
 			BringToFront();
 			GC.Collect();
@@ -1286,8 +1296,19 @@ namespace capit {
 		}
 
 		private void ctlNotify_DoubleClick(object sender, EventArgs e) {
+			showWindow(FormWindowState.Maximized);
+		}
+
+		/// <summary>
+		/// Shows the window from the tray in the given state. Under Mono, Show() raises SizeChanged
+		/// with the minimised state the window manager still reports, so frmCapIt_SizeChanged is
+		/// kept out until the new state is set; otherwise it hides the window again.
+		/// </summary>
+		private void showWindow(FormWindowState state) {
+			SizeChanged -= frmCapIt_SizeChanged;
 			Show();
-			this.WindowState = FormWindowState.Maximized;
+			this.WindowState = state;
+			SizeChanged += frmCapIt_SizeChanged;
 		}
 
 		private void frmCapIt_SizeChanged(object sender, EventArgs e) {

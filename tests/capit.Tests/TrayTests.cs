@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -24,6 +26,37 @@ namespace capit.Tests {
 			Ui.Run(() => Ui.Call(f, "ctlNotify_DoubleClick", null, EventArgs.Empty));
 			Assert.True(Ui.Run(() => f.Visible));
 			Ui.Close(f);
+		}
+
+		/// <summary>
+		/// Under a window manager (jwm on this display for the test), each minimise goes to the tray
+		/// and each tray double-click shows the window again, taking input.
+		/// </summary>
+		[Fact]
+		public void UnderAWindowManagerMinimiseAndReopenShowTheWindowEachTime() {
+			string rc = Path.Combine(Path.GetTempPath(), "capit-jwmrc");
+			File.WriteAllText(rc, "<JWM><Desktops width=\"1\" height=\"1\"/></JWM>");
+			Process jwm = Process.Start("jwm", "-f " + rc);
+			try {
+				Thread.Sleep(1000);
+				var f = Ui.Open();
+				for (int i = 0; i < 2; i++) {
+					Thread.Sleep(1000);
+					Ui.Key(f, Keys.Escape);
+					Thread.Sleep(1000);
+					Assert.False(Ui.Run(() => f.Visible));
+					Ui.Run(() => Ui.Call(f, "ctlNotify_DoubleClick", null, EventArgs.Empty));
+					Thread.Sleep(1000);
+					Assert.True(Ui.Run(() => f.Visible));
+				}
+				Ui.Key(f, Keys.L);
+				Ui.Drag(f, 50, 100, 250, 100);
+				Assert.True(Ui.Has(Ui.Screen(f), new Rectangle(140, 98, 20, 4), Color.Red, 100));
+				Ui.Close(f);
+			} finally {
+				jwm.Kill();
+				jwm.WaitForExit();
+			}
 		}
 
 		[Fact]
