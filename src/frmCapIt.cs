@@ -1302,12 +1302,12 @@ namespace capit {
 		/// <summary>
 		/// Shows the window from the tray in the given state. Under Mono, Show() raises SizeChanged
 		/// with the minimised state the window manager still reports, so frmCapIt_SizeChanged is
-		/// kept out until the new state is set; otherwise it hides the window again.
+		/// kept out while it runs; otherwise it hides the window again.
 		/// </summary>
 		private void showWindow(FormWindowState state) {
 			SizeChanged -= frmCapIt_SizeChanged;
-			Show();
 			this.WindowState = state;
+			Show();
 			SizeChanged += frmCapIt_SizeChanged;
 		}
 
@@ -1448,7 +1448,7 @@ namespace capit {
 			// frmNew edits ip in place, so the sizes read below are the ones entered; 100 by 100
 			// is the starting value.
 			if (f.ShowDialog() == DialogResult.OK) {
-				Bitmap bmp = new Bitmap((int)ip.Width, (int)ip.Height, PixelFormat.Format24bppRgb);
+				Bitmap bmp = new Bitmap((int)ip.Width, (int)ip.Height, PixelFormat.Format32bppArgb);
 				Graphics g = Graphics.FromImage(bmp);
 				try {
 					g.FillRectangle(Brushes.White, 0, 0, bmp.Width, bmp.Height);
