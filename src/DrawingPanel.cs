@@ -369,7 +369,9 @@ namespace capit
         {
             using (FileStream fs = File.OpenRead(filePath))
             {
-                this.BackgroundImage = (Bitmap)System.Drawing.Image.FromStream(fs);
+                // A copy in 32 bits: under Mono a 24-bit image draws nothing on the double-buffered
+                // canvas.
+                this.BackgroundImage = new Bitmap(System.Drawing.Image.FromStream(fs));
             }
             Size = BackgroundImage.Size;
             this.Invalidate();
@@ -417,7 +419,7 @@ namespace capit
             {
                 using (FileStream fs = File.OpenRead(bmpPath))
                 {
-                    BackgroundImage = (Bitmap)System.Drawing.Image.FromStream(fs);
+                    BackgroundImage = new Bitmap(System.Drawing.Image.FromStream(fs));
                 }
                 this.Size = BackgroundImage.Size;
             }

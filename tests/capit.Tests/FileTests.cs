@@ -91,16 +91,36 @@ namespace capit.Tests {
 			Ui.Close(f);
 		}
 
+		/// <summary>The watermark's grey over a background colour.</summary>
+		static Color mark(Color under) {
+			Func<int, int> blend = c => (160 * 128 + 95 * c) / 255;
+			return Color.FromArgb(blend(under.R), blend(under.G), blend(under.B));
+		}
+
+		/// <summary>True when the canvas on the screen shows the colour and the watermark over it.</summary>
+		static bool showsWithWatermark(frmCapIt f, Color colour) {
+			Bitmap b = Ui.Screen(f);
+			return Ui.Near(b.GetPixel(150, 100), colour) && Ui.Has(b, new Rectangle(0, 0, 300, 30), mark(colour), 20)
+				&& Ui.Has(b, new Rectangle(0, 170, 300, 30), mark(colour), 20);
+		}
+
 		[Fact]
 		public void OpenTakesAPictureAsBackgroundAndReportsABadFile() {
 			var f = Ui.Open();
 			Ui.Key(f, Keys.R);
 			Ui.Drag(f, 10, 10, 50, 50);
-			string png = temp("picture.png");
-			new Bitmap(40, 30).Save(png);
-			open(f, png);
-			Assert.Equal(new Size(40, 30), Ui.Panel(f).BackgroundImage.Size);
-			Assert.Empty(Ui.Panel(f).operatorList);
+			// A 24-bit PNG and a JPEG show their pixels and the watermark.
+			var picture = new Bitmap(300, 200, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+			using (Graphics g = Graphics.FromImage(picture))
+				g.Clear(Color.SkyBlue);
+			foreach (string name in new[] { "picture.png", "picture.jpg" }) {
+				string file = temp(name);
+				picture.Save(file, name.EndsWith("png") ? System.Drawing.Imaging.ImageFormat.Png : System.Drawing.Imaging.ImageFormat.Jpeg);
+				open(f, file);
+				Assert.Equal(new Size(300, 200), Ui.Panel(f).BackgroundImage.Size);
+				Assert.Empty(Ui.Panel(f).operatorList);
+				Assert.True(showsWithWatermark(f, Color.SkyBlue));
+			}
 
 			string bad = temp("bad.png");
 			File.WriteAllText(bad, "not a picture");
@@ -150,6 +170,17 @@ namespace capit.Tests {
 			Assert.Equal(new Size(300, 200), p.BackgroundImage.Size);
 			Assert.Equal(Color.White.ToArgb(), ((Bitmap)p.BackgroundImage).GetPixel(150, 100).ToArgb());
 			Assert.Empty(p.operatorList);
+			Assert.True(showsWithWatermark(f, Color.White));
+			Ui.Key(f, Keys.L);
+			Ui.Drag(f, 20, 60, 280, 60);
+			Assert.True(Ui.Has(Ui.Screen(f), new Rectangle(140, 58, 20, 4), Color.Red, 100));
+			// Saved as a .cap, it reopens and shows.
+			string cap = temp("new.cap");
+			save(f, cap);
+			var g = Ui.Open(50, 50);
+			open(g, cap);
+			Assert.True(showsWithWatermark(g, Color.White));
+			Ui.Close(g);
 			Ui.Close(f);
 		}
 
