@@ -48,14 +48,15 @@ namespace capit
 
 			using (ImageAttributes attr = new ImageAttributes())
 			{
-				// Edge pixels are mirrored, so scaling does not fade the border of the area.
-				attr.SetWrapMode(WrapMode.TileFlipXY);
 				if (Effect == EffectType.BW)
 				{
 					attr.SetColorMatrix(grey);
 					gr.DrawImage(panel.BackgroundImage, rect, rect.X, rect.Y, rect.Width, rect.Height, GraphicsUnit.Pixel, attr);
 					return;
 				}
+				// Edge pixels are mirrored, so scaling does not fade the border of the area. Only
+				// for the blur: libgdiplus tiles an unscaled draw beyond its rectangle.
+				attr.SetWrapMode(WrapMode.TileFlipXY);
 				// Blur: shrink the area to an eighth and scale it back up smoothly.
 				using (Bitmap small = new Bitmap(Math.Max(1, rect.Width / 8), Math.Max(1, rect.Height / 8)))
 				{

@@ -95,15 +95,19 @@ namespace capit.Tests {
 			Ui.Drag(f, 110, 20, 190, 80);
 			Ui.Tool(f, "mnuBW");
 			Ui.Drag(f, 210, 130, 270, 170);
-			Bitmap b = Ui.Export(f);
-			Color edge = b.GetPixel(150, 50);
-			Assert.InRange(edge.R, 30, 225);
-			Assert.True(Ui.Near(b.GetPixel(100, 50), Color.Black, 0));
-			Assert.True(Ui.Near(b.GetPixel(149, 90), Color.Black, 0));
-			Assert.True(Ui.Near(b.GetPixel(150, 90), Color.White, 0));
-			Color grey = b.GetPixel(240, 150);
-			Assert.True(grey.R == grey.G && grey.G == grey.B, grey.ToString());
-			Assert.True(Ui.Near(b.GetPixel(205, 125), Color.Red, 0));
+			foreach (Bitmap b in new[] { Ui.Export(f), Ui.Screen(f) }) {
+				Color edge = b.GetPixel(150, 50);
+				Assert.InRange(edge.R, 30, 225);
+				Assert.True(Ui.Near(b.GetPixel(100, 50), Color.Black, 0));
+				Assert.True(Ui.Near(b.GetPixel(149, 90), Color.Black, 0));
+				Assert.True(Ui.Near(b.GetPixel(150, 90), Color.White, 0));
+				Color grey = b.GetPixel(240, 150);
+				Assert.True(grey.R == grey.G && grey.G == grey.B, grey.ToString());
+				Assert.True(Ui.Near(b.GetPixel(205, 125), Color.Red, 0));
+				// Right of and below the grey area the red stays.
+				Assert.True(Ui.Near(b.GetPixel(275, 150), Color.Red, 0));
+				Assert.True(Ui.Near(b.GetPixel(240, 174), Color.Red, 0));
+			}
 			Ui.Close(f);
 		}
 
