@@ -144,6 +144,11 @@ namespace capit
         private int hitOrder = 0;
 
         /// <summary>
+        /// Where the last click for DetectHit was; a click elsewhere starts the count again.
+        /// </summary>
+        private Point hitSpot = Point.Empty;
+
+        /// <summary>
         /// Draws every shape and its selection marks; with Selection true it also draws the drag in
         /// progress and the current selection, which OnPaint wants and exports do not.
         /// </summary>
@@ -160,8 +165,12 @@ namespace capit
             }
             if (Selection)
             {
-                CurrentOp.DrawDrag(gr, this);
-                CurrentSelection.Draw(gr, this);
+                // An op that was set to none, when its drag ended or for an export, or a selection
+                // that was dropped, is not drawn.
+                if (CurrentOp.Op != eGraphOp.none)
+                    CurrentOp.DrawDrag(gr, this);
+                if (CurrentSelection.Op != eGraphOp.none)
+                    CurrentSelection.Draw(gr, this);
             }
 
             // Watermark
@@ -283,6 +292,9 @@ namespace capit
             int objIndex = 0;
             bool found = false;
             CurrentHit = HitType.none;
+            if (!cE.IsNear(hitSpot, last.StartPoint, 3, 3))
+                hitOrder = 0;
+            hitSpot = last.StartPoint;
             // In Object Detection
             foreach (GraphOp gro in operatorList)
             {

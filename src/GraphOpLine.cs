@@ -99,15 +99,18 @@ namespace capit
             {
                 return HitType.ObjectEnd;
             }
-            // A vertical line uses double.MaxValue as slope, so only points with exactly the start
-            // X can come out near it.
+            // Only the box of the two ends, grown by the pen width and 3 pixels, can hit, so a
+            // point past either end does not; a vertical line is hit anywhere in it.
+            Rectangle box = cE.Rectangle(StartPoint, EndPoint);
+            box.Inflate((int)Pen.width + 3, (int)Pen.width + 3);
+            if (!box.Contains(p))
+                return HitType.none;
             if (EndPoint.X != StartPoint.X)
                 slope = (double)(EndPoint.Y - StartPoint.Y) / (double)(EndPoint.X - StartPoint.X);
-            else slope = double.MaxValue;
+            else return HitType.ObjectArea;
             double deltaX = p.X - StartPoint.X;
             double y = deltaX * slope + StartPoint.Y;
-            // The test is vertical distance to the infinite line through both points, so a point
-            // past either end can still hit.
+            // Within the box, the test is the vertical distance to the line through both points.
             retVal = (Math.Abs(p.Y-y) <= Pen.width+3);
             if (retVal)
                 return HitType.ObjectArea;

@@ -15,8 +15,17 @@ namespace capit.Tests {
 			Ui.Key(f, Keys.L);
 			Ui.Menu(f, "mnuArrowBoth");
 			Ui.Menu(f, "bottomToolStripMenuItem");
-			Ui.Drag(f, 50, 100, 250, 100);
+			// While it is dragged, the line shows.
+			Ui.Run(() => {
+				Ui.Call(typeof(Control), Ui.Panel(f), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 50, 100, 0));
+				Ui.Call(typeof(Control), Ui.Panel(f), "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 250, 100, 0));
+			});
+			Assert.True(Ui.Has(Ui.Screen(f), new Rectangle(140, 99, 20, 3), red, 100));
+			Ui.Run(() => Ui.Call(typeof(Control), Ui.Panel(f), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 250, 100, 0)));
+			// With the tool still chosen, no idle arrow head in the corner, on screen or exported.
+			Assert.False(Ui.Has(Ui.Screen(f), new Rectangle(0, 0, 12, 12), red, 200));
 			Bitmap b = Ui.Export(f);
+			Assert.False(Ui.Has(b, new Rectangle(0, 0, 12, 12), red, 200));
 			Assert.True(Ui.Near(b.GetPixel(150, 100), red));
 			// Arms of both heads, and the grey shadow 2 x width below.
 			Assert.True(Ui.Has(b, new Rectangle(52, 94, 6, 4), red, 200));
@@ -157,6 +166,30 @@ namespace capit.Tests {
 			Ui.Drag(f, 140, 140, 180, 170);
 			Assert.Equal(new Point(180, 170), second.EndPoint);
 			Assert.Equal(new Point(40, 40), second.StartPoint);
+			Ui.Close(f);
+		}
+
+		[Fact]
+		public void PointerSelectsTheShapeUnderEachClickAtOnceAndALineOnlyAlongItsLength() {
+			var f = Ui.Open();
+			Ui.Key(f, Keys.L);
+			Ui.Drag(f, 20, 150, 100, 150);
+			Ui.Drag(f, 250, 20, 250, 120);
+			Ui.Drag(f, 150, 20, 200, 70);
+			Ui.Key(f, Keys.R);
+			Ui.Drag(f, 190, 130, 280, 190);
+			Ui.Tool(f, "mnuCircle");
+			Ui.Drag(f, 20, 20, 80, 80);
+			DrawingPanel p = Ui.Panel(f);
+			Ui.Key(f, Keys.P);
+			// 100 px past the flat line's end lies the rectangle; then the circle, the vertical
+			// line's middle and the sloped line's middle, each at the first click.
+			var clicks = new[] { new Point(200, 150), new Point(50, 50), new Point(250, 70), new Point(175, 45) };
+			var shapes = new[] { 3, 4, 1, 2 };
+			for (int i = 0; i < clicks.Length; i++) {
+				Ui.Drag(f, clicks[i].X, clicks[i].Y, clicks[i].X, clicks[i].Y);
+				Assert.Equal(new[] { shapes[i] }, Enumerable.Range(0, 5).Where(n => p.operatorList[n].Selected));
+			}
 			Ui.Close(f);
 		}
 

@@ -171,6 +171,8 @@ namespace capit.Tests {
 			Assert.Equal(Color.White.ToArgb(), ((Bitmap)p.BackgroundImage).GetPixel(150, 100).ToArgb());
 			Assert.Empty(p.operatorList);
 			Assert.True(showsWithWatermark(f, Color.White));
+			// The line drawn before, selected then, is gone from the screen too.
+			Assert.False(Ui.Has(Ui.Screen(f), new Rectangle(10, 10, 41, 41), Color.Red, 100));
 			Ui.Key(f, Keys.L);
 			Ui.Drag(f, 20, 60, 280, 60);
 			Assert.True(Ui.Has(Ui.Screen(f), new Rectangle(140, 58, 20, 4), Color.Red, 100));
