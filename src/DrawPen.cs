@@ -42,11 +42,11 @@ namespace capit
    
 		/// <summary>
 		/// The Font getter rebuilds the font from family, size and style when any of them has
-		/// changed. The setter copies those three parts out and clears the flag, so they are what
-		/// gets serialized.
+		/// changed, then clears the flag. The setter copies those three parts out and clears the
+		/// flag, so they are what gets serialized.
 		/// </summary>
 		[XmlIgnore]
-		public Font Font { get { if (fontDirty || font == null) font = new Font(FontFamily, FontSize, FontStyl, GraphicsUnit.Point); return font; } set { font = value; fontFamily = font.FontFamily.Name; fontSize = font.Size; fontStyl = font.Style; fontDirty = false; } }
+		public Font Font { get { if (fontDirty || font == null) { font = new Font(FontFamily, FontSize, FontStyl, GraphicsUnit.Point); fontDirty = false; } return font; } set { font = value; fontFamily = font.FontFamily.Name; fontSize = font.Size; fontStyl = font.Style; fontDirty = false; } }
 
 		public string FontFamily { get { return fontFamily; } set { fontFamily = value; fontDirty = true;} }
 		public float FontSize { get { return fontSize; } set { fontSize = value; fontDirty = true;} }
@@ -140,6 +140,8 @@ namespace capit
 		{
 			if (pen == null || pen.Color != color || pen.Width != width || pen.PenType != style)
 			{
+				if (pen != null)
+					pen.Dispose();
 				pen = new Pen((Brush) new SolidBrush(color), width);
 			}
 			

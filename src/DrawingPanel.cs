@@ -122,7 +122,7 @@ namespace capit
                 // Assumes the parent is a Panel; with any other parent parentp is null and the
                 // next line throws.
                 Panel parentp = this.Parent as Panel;
-                Rectangle rect = new Rectangle(parentp.AutoScrollOffset.X, parentp.AutoScrollOffset.X, this.Size.Width, this.Size.Height);
+                Rectangle rect = new Rectangle(parentp.AutoScrollOffset.X, parentp.AutoScrollOffset.Y, this.Size.Width, this.Size.Height);
                 // White fill shows through wherever the image has transparent pixels.
                 gr.FillRectangle(Brushes.White, 0, 0, this.Size.Width, this.Size.Height);
                 gr.DrawImage(this.BackgroundImage, rect, rect, GraphicsUnit.Pixel);
@@ -415,16 +415,21 @@ namespace capit
             // No resolver, so external entities and DTD references in the XML are not fetched.
             xmlr.XmlResolver = null;
 
-            if (xs.CanDeserialize(xmlr))
+            try
             {
-                // If the XML cannot be read, the list emptied by RemoveAllOps stays empty.
-                operatorList = xs.Deserialize(xmlr) as List<GraphOp>;
+                if (xs.CanDeserialize(xmlr))
+                {
+                    // If the XML cannot be read, the list emptied by RemoveAllOps stays empty.
+                    operatorList = xs.Deserialize(xmlr) as List<GraphOp>;
+                }
+                else
+                    cE.Error("Error@ERROR", "Error loading file!@ERROR_LOAD_FILE");
             }
-            else
-                cE.Error("Error@ERROR", "Error loading file!@ERROR_LOAD_FILE");
-
-            xmlr.Close();
-            wr.Close();
+            finally
+            {
+                xmlr.Close();
+                wr.Close();
+            }
 
             // A missing or unreadable image is reported but leaves the loaded shapes in place.
             try

@@ -22,17 +22,18 @@ namespace capit
 	}
 
     /// <summary>
-    /// The numeric values are fixed explicitly, so the order of these members must not change.
+    /// Each side is one bit, so sides combine; topleft and bottomright are such combinations.
     /// </summary>
+    [System.Flags]
     public enum Shadow
     {
         none = 0,
         top = 1,
         left = 2,
-        right = 3,
-        bottom = 4,
-        topleft = 5,
-        bottomright = 6
+        right = 4,
+        bottom = 8,
+        topleft = top | left,
+        bottomright = bottom | right
     }
 
     public enum Arrows

@@ -104,6 +104,7 @@ namespace capit {
 			frmProperties frm = new frmProperties();
 			frm.SelectedObject = this;
 			frm.ShowDialog();
+			frm.Dispose();
 		}
 		public virtual void Draw(Graphics gr,DrawingPanel panel) {
 			return;

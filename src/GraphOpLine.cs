@@ -68,6 +68,7 @@ namespace capit
                 y = (int)(10 * Math.Sin(slope + arrowAngle));
                 gr.DrawLine(pen, new Point(EndPoint.X-x, EndPoint.Y-y), EndPoint);
             }
+            shadePen.Dispose();
 		}
 
 		public override void Draw(Graphics gr, DrawingPanel panel)

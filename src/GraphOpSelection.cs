@@ -17,12 +17,8 @@ namespace capit
 
         public override void Draw(Graphics gr, DrawingPanel panel)
         {
-            // Width and height are negative when dragging up or left.
-            Rectangle rect = new Rectangle(
-                    StartPoint.X,
-                    StartPoint.Y,
-                    EndPoint.X - StartPoint.X,
-                    EndPoint.Y - StartPoint.Y);
+            // Ordered from the two corners, so it shows whichever way the drag went.
+            Rectangle rect = cE.Rectangle(StartPoint, EndPoint);
             gr.FillRectangle(BrushSel, rect);
             gr.DrawRectangle(Pen.PenSel, rect);
         }

@@ -21,7 +21,7 @@ namespace capit
 		public static Brush BrushSel = new SolidBrush(Color.FromArgb(160, Color.LightGray));
 		public override void DrawDrag(Graphics gr, DrawingPanel panel)
 		{
-			Rectangle rect = new Rectangle(StartPoint.X, StartPoint.Y, EndPoint.X - StartPoint.X, EndPoint.Y - StartPoint.Y);
+			Rectangle rect = cE.Rectangle(StartPoint, EndPoint);
 			gr.FillRectangle(BrushSel, rect);
 			gr.DrawRectangle(Pen.PenSel, rect);
 		}
@@ -94,6 +94,7 @@ namespace capit
 				Pen.color	= frm.OpColor;
 				Pen.Font	= frm.OpFont;
 			}
+			frm.Dispose();
 		}
 	}
 }

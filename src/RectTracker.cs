@@ -65,7 +65,7 @@ namespace capit
         {
             bool retval = true;
 
-            rect = new Rectangle(point.X, point.Y, point.X, point.Y);
+            rect = new Rectangle(point.X, point.Y, 0, 0);
 
             // Set control and desktop DCs and convert point
             //

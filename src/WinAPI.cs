@@ -30,6 +30,9 @@ namespace capit {
 		public static extern IntPtr GetDC(IntPtr hWnd);
 
 		[DllImport("user32.dll")]
+		public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+
+		[DllImport("user32.dll")]
 		public static extern bool GetWindowRect(HandleRef hWnd, out RECT lpRect);
 
 		[DllImport("user32.dll")]

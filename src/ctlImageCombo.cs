@@ -44,10 +44,13 @@ namespace capit
 				// as text only, starting at the left edge.
 				if (this.Images != null && e.Index < Images.Images.Count)
 				{
-					e.Graphics.DrawImage(Images.Images[e.Index], itemImageIndex, e.Bounds.Y);
+					// Each read of Images.Images[] is a new copy, so it is read once and disposed.
+					Image image = Images.Images[e.Index];
+					e.Graphics.DrawImage(image, itemImageIndex, e.Bounds.Y);
 					// Text starts 3 px past the image. For example, a 16 px image at X=0 puts the
 					// text at 19.
-					itemImageIndex += Images.Images[e.Index].Width + 3;
+					itemImageIndex += image.Width + 3;
+					image.Dispose();
 				}
 
 				// Draw text

@@ -855,7 +855,11 @@ namespace capit {
 					// The data is read as a UTF-16 path. Only an existing file is loaded and the
 					// window shown. WM_COPYDATA is never passed on to the base handler.
 					if (File.Exists(fileName)) {
-						load(fileName);
+						try {
+							load(fileName);
+						} catch (Exception) {
+							cE.Error("Error reading image@ERR_IMAGE", "Error@ERROR");
+						}
 						restoreWindow();
 					}
 					break;
@@ -906,7 +910,10 @@ namespace capit {
 					this.ctlPanelDraw.BackgroundImage = Bitmap.FromHbitmap(hBmp);
 					WinAPI.DeleteObject(hBmp);
 					this.ctlPanelDraw.Size = this.ctlPanelDraw.BackgroundImage.Size;
+				} else {
+					WinAPI.DeleteDC(hDcMem);
 				}
+				WinAPI.ReleaseDC(hWnd, hDc);
 			}
 
 			ctlPanelDraw.RemoveAllOps();
@@ -1140,7 +1147,7 @@ namespace capit {
 		}
 
 		private void ctlPanelDraw_DoubleClick(object sender, EventArgs e) {
-			handleDoubleClick(Control.MousePosition);
+			handleDoubleClick(ctlPanelDraw.PointToClient(Control.MousePosition));
 		}
 		#endregion
 
@@ -1229,7 +1236,7 @@ namespace capit {
 					ctlPanelDraw.SaveSerialized(sfd.FileName);
 				} else {
 					Bitmap bmp = ctlPanelDraw.DrawToBitmap();
-					bmp.Save(sfd.FileName);
+					bmp.Save(sfd.FileName, string.Compare(Path.GetExtension(sfd.FileName), ".jpg", true) == 0 ? ImageFormat.Jpeg : ImageFormat.Png);
 				}
 				FileDirty = false;
 			}

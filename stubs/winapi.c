@@ -128,6 +128,7 @@ int GetMessage(MSG *msg, void *hwnd, uint32_t min, uint32_t max)
 /* user32 and gdi32: GDI is not rebuilt. */
 void *WindowFromPoint(POINT p) { return 0; }
 void *GetDC(void *hwnd) { return 0; }
+int ReleaseDC(void *hwnd, void *hdc) { return 1; }
 
 int GetWindowRect(void *hwnd, RECT *rect)
 {

@@ -8,6 +8,7 @@ namespace capit.Tests {
 	/// <summary>The drawing tools, the selection and the shape properties.</summary>
 	public class DrawTests {
 		static readonly Color red = Color.FromArgb(255, 0, 0);
+		static readonly Color selectionGrey = Color.FromArgb(227, 227, 227);
 
 		[Fact]
 		public void LineHasArrowHeadsAndShadowAsTheMenusSay() {
@@ -55,7 +56,13 @@ namespace capit.Tests {
 			Ui.Press(dlg, "OK");
 			Ui.Wait(done);
 			Ui.Key(f, Keys.T);
-			done = Ui.PostDrag(f, 20, 120, 200, 180);
+			// Dragged up and to the left, the box shows while it is dragged.
+			Ui.Run(() => {
+				Ui.Call(typeof(Control), Ui.Panel(f), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 200, 180, 0));
+				Ui.Call(typeof(Control), Ui.Panel(f), "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 20, 120, 0));
+			});
+			Assert.True(Ui.Near(Ui.Screen(f).GetPixel(100, 150), selectionGrey, 15));
+			done = Ui.Post(() => Ui.Call(typeof(Control), Ui.Panel(f), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 20, 120, 0)));
 			dlg = Ui.WaitForm<frmPropText>();
 			Ui.Run(() => dlg.OpText = "Gone");
 			Ui.Press(dlg, "Cancel");
@@ -64,6 +71,8 @@ namespace capit.Tests {
 			var ops = Ui.Panel(f).operatorList.Cast<GraphOpText>().ToList();
 			Assert.Equal(new[] { "Hello", "" }, ops.Select(o => o.Text));
 			Assert.Equal(20, ops[0].Pen.Font.Size);
+			// The pen's font is built once, not again on each read.
+			Assert.Same(Ui.Panel(f).CurrentPen.Font, Ui.Panel(f).CurrentPen.Font);
 			Bitmap b = Ui.Export(f);
 			Assert.True(Ui.Has(b, new Rectangle(20, 20, 180, 40), Color.Blue, 30));
 			Assert.False(Ui.Has(b, new Rectangle(20, 120, 180, 40), Color.Blue, 150));
@@ -128,6 +137,7 @@ namespace capit.Tests {
 			Ui.Drag(f, 60, 50, 100, 90);
 			Ui.Key(f, Keys.S);
 			Ui.Drag(f, 150, 120, 50, 40);
+			Assert.True(Ui.Near(Ui.Screen(f).GetPixel(130, 100), selectionGrey, 15));
 			Ui.Key(f, Keys.C);
 			DrawingPanel p = Ui.Panel(f);
 			Assert.Equal(new Size(100, 80), p.BackgroundImage.Size);
@@ -190,6 +200,14 @@ namespace capit.Tests {
 				Ui.Drag(f, clicks[i].X, clicks[i].Y, clicks[i].X, clicks[i].Y);
 				Assert.Equal(new[] { shapes[i] }, Enumerable.Range(0, 5).Where(n => p.operatorList[n].Selected));
 			}
+			// With nothing selected, a double-click selects the shape under the pointer.
+			Ui.Key(f, Keys.L);
+			Ui.Key(f, Keys.P);
+			Ui.Run(() => {
+				Cursor.Position = p.PointToScreen(new Point(50, 50));
+				Ui.Call(typeof(Control), p, "OnDoubleClick", EventArgs.Empty);
+			});
+			Assert.Equal(new[] { 4 }, Enumerable.Range(0, 5).Where(n => p.operatorList[n].Selected));
 			Ui.Close(f);
 		}
 
@@ -303,6 +321,10 @@ namespace capit.Tests {
 			Assert.Equal(7, line.Pen.width);
 			Ui.Menu(f, "topToolStripMenuItem");
 			Assert.Equal(Shadow.top, line.Pen.shadow);
+			// Sides combine: with right too, the shade lies above and to the right.
+			Ui.Menu(f, "rightToolStripMenuItem");
+			Assert.Equal(Shadow.top | Shadow.right, line.Pen.shadow);
+			Assert.True(Ui.Has(Ui.Screen(f), new Rectangle(266, 82, 6, 6), Color.FromArgb(230, 230, 230), 30));
 			Ui.Close(f);
 		}
 
