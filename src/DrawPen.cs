@@ -78,19 +78,19 @@ namespace capit
 			// draws reuse a single brush.
 			if (style == PenType.SolidColor)
 			{
-				SolidBrush redBrush = (SolidBrush)brush;
-				if ((redBrush == null) || (redBrush.Color != color))
+				SolidBrush solidBrush = (SolidBrush)brush;
+				if ((solidBrush == null) || (solidBrush.Color != color))
 					brush = new SolidBrush(color);
 			}
 			return brush;
 		}
 
-		public Brush GetBackroundBrush()
+		public Brush GetBackgroundBrush()
 		{
 			if (backgroundStyle == PenType.SolidColor)
 			{
-				SolidBrush redBrush = (SolidBrush)backgroundBrush;
-				if ((redBrush == null) || (redBrush.Color != backgroundColor))
+				SolidBrush solidBrush = (SolidBrush)backgroundBrush;
+				if ((solidBrush == null) || (solidBrush.Color != backgroundColor))
 					backgroundBrush = new SolidBrush(backgroundColor);
 			}
 			return backgroundBrush;
@@ -99,16 +99,16 @@ namespace capit
 
 		public Brush GetShadeBrush()
 		{
-			SolidBrush redBrush = (SolidBrush)shadeBrush;
-			if ((redBrush == null) || (redBrush.Color != shadeColor))
+			SolidBrush solidBrush = (SolidBrush)shadeBrush;
+			if ((solidBrush == null) || (solidBrush.Color != shadeColor))
 				shadeBrush = new SolidBrush(shadeColor);
 			return shadeBrush;
 		}
 
 		public Brush GetBorderBrush()
 		{
-			SolidBrush redBrush = (SolidBrush)borderBrush;
-			if ((redBrush == null) || (redBrush.Color != borderColor))
+			SolidBrush solidBrush = (SolidBrush)borderBrush;
+			if ((solidBrush == null) || (solidBrush.Color != borderColor))
 				borderBrush = new SolidBrush(borderColor);
 			return borderBrush;
 		}

@@ -410,8 +410,8 @@ namespace capit
 
             XmlSerializer xs = new XmlSerializer(operatorList.GetType(),
                 new Type[] { typeof(GraphOpLine), typeof(GraphOp), typeof(GraphOpText), typeof(GraphOpEffect), typeof(GraphOpRectangle), typeof(GraphOpEllipse), typeof(DrawPen), typeof(GraphOpLine.DrawPenLine) });
-            StreamReader wr = File.OpenText(dataPath);
-            XmlTextReader xmlr = new XmlTextReader(wr);
+            StreamReader sr = File.OpenText(dataPath);
+            XmlTextReader xmlr = new XmlTextReader(sr);
             // No resolver, so external entities and DTD references in the XML are not fetched.
             xmlr.XmlResolver = null;
 
@@ -428,7 +428,7 @@ namespace capit
             finally
             {
                 xmlr.Close();
-                wr.Close();
+                sr.Close();
             }
 
             // A missing or unreadable image is reported but leaves the loaded shapes in place.

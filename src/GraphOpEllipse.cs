@@ -22,7 +22,7 @@ namespace capit {
 			Rectangle rect = new Rectangle(left,top,right-left,bottom-top);
 			// Fill goes first so the outline drawn next stays visible on top of it.
 			if(Filled) {
-				gr.FillEllipse(Pen.GetBackroundBrush(),rect);
+				gr.FillEllipse(Pen.GetBackgroundBrush(),rect);
 			}
 			gr.DrawEllipse(Pen.GetPen(),rect);
 		}

@@ -28,7 +28,7 @@ namespace capit
 			
 			// Fill first so the outline is drawn on top of it.
 			if( Filled )
-				gr.FillRectangle(Pen.GetBackroundBrush(), rectangle);
+				gr.FillRectangle(Pen.GetBackgroundBrush(), rectangle);
 			
 			gr.DrawRectangle(Pen.GetPen(), rectangle);
 		}

@@ -38,7 +38,7 @@ namespace capit
 				int ye = Math.Max(StartPoint.Y, EndPoint.Y);
 				Rectangle rect = cE.Normalize(x, y, xe - x, ye - y);
 				if (Filled)
-					gr.FillRectangle(Pen.GetBackroundBrush(), rect);
+					gr.FillRectangle(Pen.GetBackgroundBrush(), rect);
 				if (Border)
 					gr.DrawRectangle(Pen.GetBorderPen(), rect);
 

@@ -39,23 +39,23 @@ namespace capit
 				}
 
 				// Draw image
-				int itemImageIndex = e.Bounds.X;
+				int itemLeft = e.Bounds.X;
 				// Images are matched to items by position; items beyond the image count are drawn
 				// as text only, starting at the left edge.
 				if (this.Images != null && e.Index < Images.Images.Count)
 				{
 					// Each read of Images.Images[] is a new copy, so it is read once and disposed.
 					Image image = Images.Images[e.Index];
-					e.Graphics.DrawImage(image, itemImageIndex, e.Bounds.Y);
+					e.Graphics.DrawImage(image, itemLeft, e.Bounds.Y);
 					// Text starts 3 px past the image. For example, a 16 px image at X=0 puts the
 					// text at 19.
-					itemImageIndex += image.Width + 3;
+					itemLeft += image.Width + 3;
 					image.Dispose();
 				}
 
 				// Draw text
 				if (!String.IsNullOrEmpty(displayText))
-					e.Graphics.DrawString(displayText, this.Font, textColor, new Point(itemImageIndex, e.Bounds.Y));
+					e.Graphics.DrawString(displayText, this.Font, textColor, new Point(itemLeft, e.Bounds.Y));
 			}
 
 		}
