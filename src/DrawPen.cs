@@ -142,7 +142,7 @@ namespace capit
 			{
 				if (pen != null)
 					pen.Dispose();
-				pen = new Pen((Brush) new SolidBrush(color), width);
+				pen = new Pen(new SolidBrush(color), width);
 			}
 			
 			return pen;

@@ -559,7 +559,7 @@ namespace capit
         {
             if (op == null)
                 return;
-            PropertyInfo pf = (PropertyInfo)(op.GetType().GetProperty(sProp, BindingFlags.Instance | BindingFlags.Public));
+            PropertyInfo pf = op.GetType().GetProperty(sProp, BindingFlags.Instance | BindingFlags.Public);
             if (pf != null)
             {
                 try

@@ -68,13 +68,13 @@ namespace capit {
 		}
 		[Browsable(false)]
 		public bool Drawable {
-			// Tool modes such as hit, crop, resize, selection and move, and a zero kind, produce
+			// Tool modes such as hit, crop, resize, selection and move, and none, produce
 			// no drawn output.
 			get {
 				return (Op != eGraphOp.hit &&
 					(Op != eGraphOp.crop) &&
 					Op != eGraphOp.resize && Op != eGraphOp.selection &&
-					(int)Op != 0 && Op != eGraphOp.move);
+					Op != eGraphOp.none && Op != eGraphOp.move);
 			}
 		}
 

@@ -34,9 +34,6 @@ namespace capit
 		void internalDraw(Graphics gr, DrawingPanel panel)
 		{
 			Pen pen = Pen.GetPen();
-            Pen shadePen = (Pen)pen.Clone();
-			shadePen.Color = Color.FromArgb(70, 192, 192, 192);
-			shadePen.Width += 1;
             gr.DrawLine(pen, this.StartPoint, this.EndPoint);
             // Atan2 gives the line's direction in radians, even for vertical lines; each arrowhead
             // arm sits 30 degrees (PI/6) either side of it.
@@ -68,7 +65,6 @@ namespace capit
                 y = (int)(10 * Math.Sin(slope + arrowAngle));
                 gr.DrawLine(pen, new Point(EndPoint.X-x, EndPoint.Y-y), EndPoint);
             }
-            shadePen.Dispose();
 		}
 
 		public override void Draw(Graphics gr, DrawingPanel panel)

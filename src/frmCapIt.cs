@@ -1227,7 +1227,7 @@ namespace capit {
 			SaveFileDialog sfd = new SaveFileDialog();
 			string cap_file_ext = "cap";
 			sfd.Filter = string.Format("Captureka Files (*.{0})|*.{0}|JPEG Files (*.jpg)|*.jpg|PNG Files (*.png)|*.png", cap_file_ext);
-			sfd.DefaultExt = "cap";
+			sfd.DefaultExt = cap_file_ext;
 			sfd.OverwritePrompt = true;
 			if (sfd.ShowDialog() == DialogResult.OK) {
 				// A .cap extension, in any letter case, saves the project with its ops. Any other
@@ -1498,7 +1498,7 @@ namespace capit {
 			if (ctlPanelDraw.CurrentOp == null) {
 				return;
 			}
-			ctlPanelDraw.SetCurrentsProperty("width", 1);
+			ctlPanelDraw.SetCurrentsProperty(GraphOpProperties.width, 1);
 			ctlPanelDraw.InvalidateCurrentOp();
 		}
 
@@ -1506,7 +1506,7 @@ namespace capit {
 			if (ctlPanelDraw.CurrentOp == null) {
 				return;
 			}
-			ctlPanelDraw.SetCurrentsProperty("width", 2);
+			ctlPanelDraw.SetCurrentsProperty(GraphOpProperties.width, 2);
 			ctlPanelDraw.InvalidateCurrentOp();
 		}
 
@@ -1514,7 +1514,7 @@ namespace capit {
 			if (ctlPanelDraw.CurrentOp == null) {
 				return;
 			}
-			ctlPanelDraw.SetCurrentsProperty("width", 5);
+			ctlPanelDraw.SetCurrentsProperty(GraphOpProperties.width, 5);
 			ctlPanelDraw.InvalidateCurrentOp();
 		}
 
@@ -1523,7 +1523,7 @@ namespace capit {
 			if (ctlPanelDraw.CurrentOp == null || !float.TryParse(mnuWidthCust.Text, out width)) {
 				return;
 			}
-			ctlPanelDraw.SetCurrentsProperty("width", width);
+			ctlPanelDraw.SetCurrentsProperty(GraphOpProperties.width, width);
 			ctlPanelDraw.InvalidateCurrentOp();
 		}
 
@@ -1534,17 +1534,17 @@ namespace capit {
 		}
 
 		private void mnuArrowStart_Click(object sender, EventArgs e) {
-			ctlPanelDraw.SetCurrentsProperty("arrows", Arrows.start);
+			ctlPanelDraw.SetCurrentsProperty(GraphOpProperties.arrows, Arrows.start);
 			ctlPanelDraw.InvalidateCurrentOp();
 		}
 
 		private void mnuArrowEnd_Click(object sender, EventArgs e) {
-			ctlPanelDraw.SetCurrentsProperty("arrows", Arrows.end);
+			ctlPanelDraw.SetCurrentsProperty(GraphOpProperties.arrows, Arrows.end);
 			ctlPanelDraw.InvalidateCurrentOp();
 		}
 
 		private void mnuArrowBoth_Click(object sender, EventArgs e) {
-			ctlPanelDraw.SetCurrentsProperty("arrows", Arrows.startend);
+			ctlPanelDraw.SetCurrentsProperty(GraphOpProperties.arrows, Arrows.startend);
 			ctlPanelDraw.InvalidateCurrentOp();
 		}
 
@@ -1570,22 +1570,22 @@ namespace capit {
 		}
 
 		private void leftToolStripMenuItem_Click(object sender, EventArgs e) {
-			ctlPanelDraw.SetCurrentsProperty("shadow", getShadow());
+			ctlPanelDraw.SetCurrentsProperty(GraphOpProperties.shadow, getShadow());
 			ctlPanelDraw.InvalidateCurrentOp();
 		}
 
 		private void rightToolStripMenuItem_Click(object sender, EventArgs e) {
-			ctlPanelDraw.SetCurrentsProperty("shadow", getShadow());
+			ctlPanelDraw.SetCurrentsProperty(GraphOpProperties.shadow, getShadow());
 			ctlPanelDraw.InvalidateCurrentOp();
 		}
 
 		private void topToolStripMenuItem_Click(object sender, EventArgs e) {
-			ctlPanelDraw.SetCurrentsProperty("shadow", getShadow());
+			ctlPanelDraw.SetCurrentsProperty(GraphOpProperties.shadow, getShadow());
 			ctlPanelDraw.InvalidateCurrentOp();
 		}
 
 		private void bottomToolStripMenuItem_Click(object sender, EventArgs e) {
-			ctlPanelDraw.SetCurrentsProperty("shadow", getShadow());
+			ctlPanelDraw.SetCurrentsProperty(GraphOpProperties.shadow, getShadow());
 			ctlPanelDraw.InvalidateCurrentOp();
 		}
 
@@ -1605,7 +1605,7 @@ namespace capit {
 		}
 
 		private void mnuArrowNone_Click(object sender, EventArgs e) {
-			ctlPanelDraw.SetCurrentsProperty("arrows", Arrows.none);
+			ctlPanelDraw.SetCurrentsProperty(GraphOpProperties.arrows, Arrows.none);
 			ctlPanelDraw.InvalidateCurrentOp();
 		}
 

@@ -116,7 +116,7 @@ namespace Utilities
         #region Private Methods
         /// <summary>
         /// Each flag is true while its key is held. Only the left Alt key, the left Ctrl key and
-        /// vkCode 160 change them, for every keystroke, whether or not it is in HookedKeys.
+        /// the left Shift key change them, for every keystroke, whether or not it is in HookedKeys.
         /// </summary>
         public bool bAlt = false, bCtrl = false, bShift = false;
         /// <summary>
@@ -146,7 +146,7 @@ namespace Utilities
                     if (wParam == WM_KEYDOWN || wParam == WM_SYSKEYDOWN)
                         bCtrl = true;
                 }
-                if (lParam.vkCode == 160)
+                if (key == Keys.LShiftKey)
                 {
                     if (wParam == WM_KEYDOWN || wParam == WM_SYSKEYDOWN)
                         bShift = true;
@@ -164,7 +164,7 @@ namespace Utilities
                     if (wParam == WM_KEYUP || wParam == WM_SYSKEYUP)
                         bCtrl = false;
                 }
-                if (lParam.vkCode == 160)
+                if (key == Keys.LShiftKey)
                 {
                     if (wParam == WM_KEYUP || wParam == WM_SYSKEYUP)
                         bShift = false;
